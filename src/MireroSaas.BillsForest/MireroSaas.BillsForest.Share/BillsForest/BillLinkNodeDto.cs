@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace Saas.BillsForest.Share.Dto
+{
+    public class BillLinkNodeDto : LinkNode
+    {
+        /// <summary>
+        /// 上游单据
+        /// </summary>
+        public virtual List<LinkNode> PrevNodes { get; set; } = new List<LinkNode>();
+    }
+}

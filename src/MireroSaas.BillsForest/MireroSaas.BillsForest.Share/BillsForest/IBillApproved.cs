@@ -1,0 +1,8 @@
+using Saas.Auditing;
+
+namespace Saas.BillsForest.Share
+{
+    public interface IBillApproved : IApproved
+    {
+    }
+}
