@@ -1,3 +1,4 @@
+// Part of the maker's SaaS core (not in this repository), written here: the bill information, read from its table.
 using Abp.Configuration.Startup;
 using Abp.Dependency;
 using Dapper;

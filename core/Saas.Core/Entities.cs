@@ -1,3 +1,4 @@
+// Part of the maker's SaaS core (not in this repository), written here: approval, push and source-bill types.
 using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
 using Saas.Auditing;

@@ -1,6 +1,7 @@
 // Example host: an ABP host module on a SQLite file; it makes a purchase order, a receipt made from it and an invoice
 // made from the receipt, pushes them into the bills forest and prints what the forest answers for the receipt.
 using Abp;
+using Abp.Configuration.Startup;
 using Abp.Modules;
 using Dapper;
 using Microsoft.Data.Sqlite;
@@ -88,7 +89,7 @@ namespace Saas.BillsForest.Example
             File.Delete("example.db");
             using var bootstrapper = AbpBootstrapper.Create<ExampleHostModule>();
             bootstrapper.Initialize();
-            var connectionString = bootstrapper.IocManager.Resolve<Abp.Configuration.Startup.IAbpStartupConfiguration>().DefaultNameOrConnectionString;
+            var connectionString = bootstrapper.IocManager.Resolve<IAbpStartupConfiguration>().DefaultNameOrConnectionString;
             CreateTables(connectionString);
             var forest = bootstrapper.IocManager.Resolve<ILinkTargetRelationForest>();
 
