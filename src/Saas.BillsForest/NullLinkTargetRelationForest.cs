@@ -71,12 +71,12 @@ namespace Saas.BillsForest
             return null;
         }
 
-        public async Task<List<Mirero.Saas.BillsForest.Share.BillFullLinkNodeTree>> GetFullBillOfLinkForestAsync(List<LinkNodeTree> linkNodeTrees)
+        public async Task<List<BillFullLinkNodeTree>> GetFullBillOfLinkForestAsync(List<LinkNodeTree> linkNodeTrees)
         {
-            return new List<Mirero.Saas.BillsForest.Share.BillFullLinkNodeTree>();
+            return new List<BillFullLinkNodeTree>();
         }
 
-        public async Task<Mirero.Saas.BillsForest.Share.BillFullLinkNodeTree> GetFullBillOfLinkNodeTreeAsync(LinkNodeTree linkNodeTree)
+        public async Task<BillFullLinkNodeTree> GetFullBillOfLinkNodeTreeAsync(LinkNodeTree linkNodeTree)
         {
             return null;
         }
