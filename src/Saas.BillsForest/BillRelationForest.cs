@@ -86,16 +86,16 @@ namespace Saas.BillsForest
             foreach (var item in allLink)
             {
                 var linkNodes = BillForestHelp.LinkNodes(item.BillFullRelation);
-                var oneNode = new LinkNodeTree { BillId = linkNodes.First().BillId, BillName = linkNodes.First().BillName };
-                var tempNode = oneNode;
+                var firstNode = new LinkNodeTree { BillId = linkNodes.First().BillId, BillName = linkNodes.First().BillName };
+                var lastNode = firstNode;
                 for (int i = 1; i < linkNodes.Count; i++)
                 {
-                    var temp = new LinkNodeTree { BillId = linkNodes[i].BillId, BillName = linkNodes[i].BillName };
-                    tempNode.AddChild(temp);
-                    tempNode = temp;
+                    var nextNode = new LinkNodeTree { BillId = linkNodes[i].BillId, BillName = linkNodes[i].BillName };
+                    lastNode.AddChild(nextNode);
+                    lastNode = nextNode;
                 }
 
-                result.Add(oneNode);
+                result.Add(firstNode);
             }
 
             return result;
@@ -137,8 +137,7 @@ namespace Saas.BillsForest
             var result = new List<BillFullApproveWithBillNo>();
             foreach (var item in linkNodes)
             {
-                var temp = await GetFullBillOfLinkNodeAsync(item);
-                result.Add(temp);
+                result.Add(await GetFullBillOfLinkNodeAsync(item));
             }
             return result;
         }
@@ -164,8 +163,7 @@ namespace Saas.BillsForest
             var result = new List<BillFullLinkNodeTree>();
             foreach (var item in linkNodeTrees)
             {
-                var temp = await GetFullBillOfLinkNodeTreeAsync(item);
-                result.Add(temp);
+                result.Add(await GetFullBillOfLinkNodeTreeAsync(item));
             }
             return result;
         }
@@ -177,13 +175,12 @@ namespace Saas.BillsForest
         /// <returns></returns>
         public virtual async Task<BillFullLinkNodeTree> GetFullBillOfLinkNodeTreeAsync(LinkNodeTree linkNodeTree)
         {
-            var nextFullBill = await GetFullBillOfLinkNodeAsync<BillFullLinkNodeTree>(linkNodeTree);
+            var fullBill = await GetFullBillOfLinkNodeAsync<BillFullLinkNodeTree>(linkNodeTree);
             foreach (var child in linkNodeTree.Child)
             {
-                var childFull = await GetFullBillOfLinkNodeTreeAsync(child);
-                nextFullBill.AddChild(childFull);
+                fullBill.AddChild(await GetFullBillOfLinkNodeTreeAsync(child));
             }
-            return nextFullBill;
+            return fullBill;
         }
 
         protected virtual async Task<T> GetFullBillOfLinkNodeAsync<T>(LinkNode linkNode) where T: BillFullApproveWithBillNo

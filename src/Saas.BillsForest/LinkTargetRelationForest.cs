@@ -48,8 +48,8 @@ namespace Saas.BillsForest
                 sourceIdEntity.FSourceId != 0 &&
                 !string.IsNullOrWhiteSpace(sourceNameEntity.FSourceName))
             {
-                var oneNode = new LinkNode { BillId = sourceIdEntity.FSourceId.ToString(), BillName = sourceNameEntity.FSourceName };
-                node.PrevNodes.Add(oneNode);
+                var sourceNode = new LinkNode { BillId = sourceIdEntity.FSourceId.ToString(), BillName = sourceNameEntity.FSourceName };
+                node.PrevNodes.Add(sourceNode);
             }
 
             await PushLinkTargetAsync(node);
@@ -143,7 +143,7 @@ namespace Saas.BillsForest
             foreach (var prev in billLinkNodeDto.PrevNodes)
             {
                 var prevInfo = _billInformation.GetByBillName(prev.BillName);
-                var prevBill = (IApproved)await _billEntityRepository.GetApproveStatusAsync(prevInfo.BillTableName, prev.BillId);
+                var prevBill = await _billEntityRepository.GetApproveStatusAsync(prevInfo.BillTableName, prev.BillId);
                 if (prevBill is null)
                 {
                     throw new Exception(prevInfo.BillTitle + $"Id:[{prev.BillId}]单据不存在!");
